@@ -324,10 +324,14 @@ namespace VegasQuake
 								{
 									// Pump only scales each keyframe and does not use the random
 									// offsets. It still draws them, so the sequence length matches
-									// the other modes.
+									// the other modes, and drops them, so the closing keyframe
+									// backs out no offset that was never applied.
 									case "Pump":
 									{
 										keyframe3.ScaleBy(new VideoMotionVertex(0.95f, 0.95f));
+										randomX = 0f;
+										randomY = 0f;
+										rotationValue = 0.0;
 										break;
 									}
 									default:
