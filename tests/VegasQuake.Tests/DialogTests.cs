@@ -62,5 +62,27 @@ namespace VegasQuake.Tests
 			Assert.Equal("Continous tremor 20", opened);
 			Assert.Empty(QuakeTests.Keyframes(untouched, 0));
 		}
+
+		[Theory]
+		[InlineData(false, 40, 0)]
+		[InlineData(true, 0, 0)]
+		[InlineData(true, 40, 60)]
+		public void EntryPointWarnsOfEachBadTimelineAndLeavesTheEvents(bool selected, long length, long eventStart)
+		{
+			// No selected video track, no selection, no event in the selection.
+			Track track = QuakeTests.VideoTrack(selected, eventStart, 10);
+			Vegas vegas = QuakeTests.Timeline(10, length, track);
+			Script.File = Path.Combine(Path.GetTempPath(), "VegasQuake.dll");
+			string shown = null;
+
+			RunWithForm(() => new EntryPoint().FromVegas(vegas), form =>
+			{
+				shown = form is Form1 ? "the dialog" : form.Text;
+				form.Close();
+			});
+
+			Assert.Equal(VegasQuake.appName, shown);
+			Assert.Empty(QuakeTests.Keyframes(track, 0));
+		}
 	}
 }
