@@ -153,7 +153,7 @@ namespace VegasQuake
 		/// <summary>
 		/// Writes one Hold keyframe per frame inside the selection on every selected video track,
 		/// then optionally adds the bus envelopes. x1, y1 and rotation1 carry the previous frame's
-		/// offset so each new keyframe can back it out first.
+		/// offset so each new keyframe can back it out first; scale1 carries Pump's scale so far.
 		/// </summary>
 		internal static void Quake(int amount, bool linkTracks, QuakeMode mode, bool Supersampling, int SupersamplingValue, bool MotionBlur, double MotionBlurValue, bool SetToBypass)
 		{	
@@ -174,6 +174,7 @@ namespace VegasQuake
 			float y1 = 0f;
 			
 			double rotation1 = 0.0;
+			float scale1 = 1f;
 			
 			Timecode MainprocessIndex2;
 			
@@ -329,6 +330,7 @@ namespace VegasQuake
 									case "Pump":
 									{
 										keyframe3.ScaleBy(new VideoMotionVertex(0.95f, 0.95f));
+										scale1 *= 0.95f;
 										randomX = 0f;
 										randomY = 0f;
 										rotationValue = 0.0;
@@ -396,18 +398,20 @@ namespace VegasQuake
 							}
 							
 							// The closing keyframe at the end of the shaken range undoes the last
-							// offset, so the event returns to rest. The stored offsets are then
-							// cleared for the next event.
+							// offset and Pump's scale, so the event returns to rest. The stored
+							// offsets are then cleared for the next event.
 							VideoMotionKeyframe keyframe5 = new VideoMotionKeyframe(processIndex3);
 							videoEvent.VideoMotion.Keyframes.Add(keyframe5);
 							keyframe5.Type = VideoKeyframeType.Hold;								
 							
 							keyframe5.MoveBy(new VideoMotionVertex(-x1, -y1));
 							keyframe5.RotateBy(-rotation1);
+							keyframe5.ScaleBy(new VideoMotionVertex(1f / scale1, 1f / scale1));
 
 							x1 = 0f;
 							y1 = 0f;
 							rotation1 = 0.0;
+							scale1 = 1f;
 
 						}
 					}

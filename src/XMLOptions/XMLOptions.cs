@@ -99,14 +99,14 @@ namespace XMLOptions
 			//If the node is new, append it.
 			if (oldNode == null)
 			{
-				// Assumes the document's first child node is the root element. A file starting
-				// with an XML declaration or a comment would put the option elsewhere.
-				doc.ChildNodes[0].AppendChild(tmp);
+				// Under the root element, which a file may precede with an XML declaration or a
+				// comment.
+				doc.DocumentElement.AppendChild(tmp);
 			}
 			//Otherwise, we replace it.
 			else
 			{
-				doc.ChildNodes[0].ReplaceChild(tmp, oldNode);
+				oldNode.ParentNode.ReplaceChild(tmp, oldNode);
 			}
 			//Save everything to disk.
 			doc.Save(this.Path);

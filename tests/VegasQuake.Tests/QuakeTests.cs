@@ -102,7 +102,7 @@ namespace VegasQuake.Tests
 		}
 
 		[Fact]
-		public void PumpScalesAndDoesNotMove()
+		public void PumpScalesAndDoesNotMoveAndTheClosingKeyframeReturnsToRest()
 		{
 			Track track = VideoTrack(true, 0, 100);
 			Timeline(10, 40, track);
@@ -113,7 +113,9 @@ namespace VegasQuake.Tests
 			Assert.All(keyframes, k => Assert.Equal(0f, k.Offset.X));
 			Assert.All(keyframes, k => Assert.Equal(0f, k.Offset.Y));
 			Assert.All(keyframes, k => Assert.Equal(0.0, k.Rotation));
-			Assert.True(keyframes.Last().Scale.X < 1f);
+			Assert.True(keyframes[keyframes.Length - 2].Scale.X < 1f);
+			Assert.Equal(1f, keyframes.Last().Scale.X, 5);
+			Assert.Equal(1f, keyframes.Last().Scale.Y, 5);
 		}
 
 		[Theory]

@@ -19,5 +19,19 @@ namespace VegasQuake.Tests
 			Assert.Equal("Pump", options.Load("Mode", "Explosion"));
 			Assert.Equal("False", options.Load("LinkTracks", "False"));
 		}
+
+		[Fact]
+		public void SavesIntoAFileThatBeginsWithADeclarationAndNestsItsOptions()
+		{
+			string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			File.WriteAllText(path, "<?xml version=\"1.0\"?><!-- settings --><root><group><option id=\"Amount\">5</option></group></root>");
+			XMLOptions.XMLOptions options = new XMLOptions.XMLOptions(path);
+
+			options.Save("Amount", "20");
+			options.Save("Mode", "Pump");
+
+			Assert.Equal("20", options.Load("Amount", "10"));
+			Assert.Equal("Pump", options.Load("Mode", "Explosion"));
+		}
 	}
 }
