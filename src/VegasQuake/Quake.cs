@@ -314,8 +314,8 @@ namespace VegasQuake
 								
 								
 
-								float randomY = (float)(randomizer.Next(minNegAmount, maxNegAmount) * QuakeFactor);
-								float randomX = (float)(randomizer.Next(minNegAmount, maxNegAmount) * QuakeFactor);
+								float randomY = randomizer.Next(minNegAmount, maxNegAmount) * QuakeFactor;
+								float randomX = randomizer.Next(minNegAmount, maxNegAmount) * QuakeFactor;
 								
 								// The rotation range grows with amount: amount 10 gives at most
 								// ±0.006 before QuakeFactor scales it.
@@ -443,7 +443,7 @@ namespace VegasQuake
 			{
 				case "Explosion":
 					{
-						return (1f - (float.Parse(Frame.ToString()) / (float.Parse(vegasObject.SelectionLength.FrameCount.ToString()))));
+						return (1f - ((float)Frame / vegasObject.SelectionLength.FrameCount));
 					}
 				case "ContinousTremor":
 					{
@@ -451,7 +451,7 @@ namespace VegasQuake
 					}
 				case "ReversedExplosion":
 					{
-						return (float.Parse(Frame.ToString()) / (float.Parse(vegasObject.SelectionLength.FrameCount.ToString())));
+						return ((float)Frame / vegasObject.SelectionLength.FrameCount);
 					}
 				// Rises linearly to 1 at N/2, then falls back to 0 at N. With N = 60, frame 15
 				// gives 0.5 and frame 45 gives 1 - (45 - 30) * 2 / 60 = 0.5. Frames beyond N give
@@ -459,13 +459,13 @@ namespace VegasQuake
 				case "EaseInEaseOut":
 					{
 						float resultFactor = 0.0f;
-						if ((Frame >= 0) && (Frame <= vegasObject.SelectionLength.FrameCount / 2)) resultFactor = (float.Parse(Frame.ToString()) / (float.Parse(vegasObject.SelectionLength.FrameCount.ToString()) / 2f));
-						else if ((Frame >= vegasObject.SelectionLength.FrameCount / 2) && (Frame <= vegasObject.SelectionLength.FrameCount)) resultFactor = 1f - ((float.Parse(Frame.ToString()) - (float.Parse(vegasObject.SelectionLength.FrameCount.ToString()) / 2f)) * 2f / float.Parse(vegasObject.SelectionLength.FrameCount.ToString()));
+						if ((Frame >= 0) && (Frame <= vegasObject.SelectionLength.FrameCount / 2)) resultFactor = ((float)Frame / (vegasObject.SelectionLength.FrameCount / 2f));
+						else if ((Frame >= vegasObject.SelectionLength.FrameCount / 2) && (Frame <= vegasObject.SelectionLength.FrameCount)) resultFactor = 1f - (((float)Frame - (vegasObject.SelectionLength.FrameCount / 2f)) * 2f / vegasObject.SelectionLength.FrameCount);
 						return resultFactor;
 					}
 				case "Pump":
 					{
-						return (1f - (float.Parse(Frame.ToString()) / (float.Parse(vegasObject.SelectionLength.FrameCount.ToString()))));						
+						return (1f - ((float)Frame / vegasObject.SelectionLength.FrameCount));						
 					}	
 			}
 			return 1;
