@@ -72,7 +72,6 @@ namespace VegasQuake
 				selectedTracksCount = GetSelectedVideoTracksCount();				
 				selectedEventsCount = SelectionEvents(vegasObject.SelectionStart, vegasObject.SelectionStart + vegasObject.SelectionLength, MediaType.Video);
 				
-				oneFrame = new Timecode();
 				oneFrame = Timecode.FromFrames(1);
 				
 				zeroTimecode = new Timecode(0.0);
@@ -179,7 +178,6 @@ namespace VegasQuake
 			Timecode MainprocessIndex2;
 			
 			float QuakeFactor;			
-			float randomValue;
 			double rotationValue;			
 			
 			Timecode processIndex = zeroTimecode;
@@ -570,7 +568,7 @@ namespace VegasQuake
 		/// </summary>
 		internal static void DeletePointsBetweenSelection(Envelope env)
 		{
-			Timecode pointX = new Timecode(0.0);
+			Timecode pointX;
 			// Remove all points in selection area
 			for (int i = env.Points.Count - 1; i >= 0; i--)
 			{
