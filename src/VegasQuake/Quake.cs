@@ -218,29 +218,29 @@ namespace VegasQuake
 						
 						if (eventStart < SelectionEnd && eventEnd > SelectionStart)
 						{
-							// processIndex1 and processIndex3 are event-relative start and end
+							// processStart and processEnd are event-relative start and end
 							// offsets of the part to shake.
-							Timecode processIndex1 = zeroTimecode;
-							Timecode processIndex3 = zeroTimecode;						
+							Timecode processStart = zeroTimecode;
+							Timecode processEnd = zeroTimecode;						
 							
 							if (eventStart <= SelectionStart && eventEnd >= SelectionEnd)
 							{														
-								processIndex1 = SelectionStart - eventStart;
-								processIndex3 = processIndex1 + SelectionLength;
+								processStart = SelectionStart - eventStart;
+								processEnd = processStart + SelectionLength;
 								
 								// The Hold keyframes at the event start and one frame before the
 								// selection pin the motion of the untouched lead-in. They are
 								// skipped when the selection begins exactly at the event start.
-								if (processIndex1 != zeroTimecode)
+								if (processStart != zeroTimecode)
 								{
 								
 								VideoMotionKeyframe keyframe1 = new VideoMotionKeyframe(zeroTimecode);
 								videoEvent.VideoMotion.Keyframes.Add(keyframe1);
 								keyframe1.Type = VideoKeyframeType.Hold;							
 
-								if (processIndex1 > oneFrame)
+								if (processStart > oneFrame)
 								{
-									VideoMotionKeyframe keyframe2 = new VideoMotionKeyframe(processIndex1 - oneFrame);
+									VideoMotionKeyframe keyframe2 = new VideoMotionKeyframe(processStart - oneFrame);
 									videoEvent.VideoMotion.Keyframes.Add(keyframe2);
 									keyframe2.Type = VideoKeyframeType.Hold;
 								}
@@ -253,18 +253,18 @@ namespace VegasQuake
 							if (eventStart <= SelectionStart && eventEnd > SelectionStart && eventEnd < SelectionEnd)
 							{
 								
-								processIndex1 = SelectionStart - eventStart;
-								processIndex3 = eventLength;
+								processStart = SelectionStart - eventStart;
+								processEnd = eventLength;
 								
-								if (processIndex1 != zeroTimecode)
+								if (processStart != zeroTimecode)
 								{								
 								VideoMotionKeyframe keyframe1 = new VideoMotionKeyframe(zeroTimecode);
 								videoEvent.VideoMotion.Keyframes.Add(keyframe1);
 								keyframe1.Type = VideoKeyframeType.Hold;				
 
-								if (processIndex1 > oneFrame)
+								if (processStart > oneFrame)
 								{
-									VideoMotionKeyframe keyframe2 = new VideoMotionKeyframe(processIndex1 - oneFrame);
+									VideoMotionKeyframe keyframe2 = new VideoMotionKeyframe(processStart - oneFrame);
 									videoEvent.VideoMotion.Keyframes.Add(keyframe2);
 									keyframe2.Type = VideoKeyframeType.Hold;
 								}
@@ -274,15 +274,15 @@ namespace VegasQuake
 							//Event Right Side Cut;
 							if (eventStart > SelectionStart && eventStart < SelectionEnd && eventEnd >= SelectionEnd)
 							{
-								processIndex1 = zeroTimecode;
-								processIndex3 = SelectionEnd - eventStart;
+								processStart = zeroTimecode;
+								processEnd = SelectionEnd - eventStart;
 							}
 							
 							// Event within the side bounds
 							if (eventStart > SelectionStart && eventEnd < SelectionEnd)
 							{																
-								processIndex1 = zeroTimecode;
-								processIndex3 = eventLength;
+								processStart = zeroTimecode;
+								processEnd = eventLength;
 							}
 							
 							// Randomizer linking stage
@@ -291,7 +291,7 @@ namespace VegasQuake
 								
 								// Advances the generator and FrameIndex across the gap since the
 								// previous event, so linked tracks stay in step over gaps.
-								for (Timecode LinkProcess = processIndex; LinkProcess < processIndex1 + eventStart; LinkProcess++)
+								for (Timecode LinkProcess = processIndex; LinkProcess < processStart + eventStart; LinkProcess++)
 								{
 									FrameIndex++;
 									randomizer.Next(minNegAmount, maxNegAmount);
@@ -303,7 +303,7 @@ namespace VegasQuake
 								processIndex = eventEnd;
 							}
 
-							for (Timecode MainprocessIndex = processIndex1; MainprocessIndex < processIndex3; MainprocessIndex++)
+							for (Timecode MainprocessIndex = processStart; MainprocessIndex < processEnd; MainprocessIndex++)
 							{
 								FrameIndex++;
 								VideoMotionKeyframe keyframe3 = new VideoMotionKeyframe(MainprocessIndex);
@@ -398,7 +398,7 @@ namespace VegasQuake
 							// The closing keyframe at the end of the shaken range undoes the last
 							// offset and Pump's scale, so the event returns to rest. The stored
 							// offsets are then cleared for the next event.
-							VideoMotionKeyframe keyframe5 = new VideoMotionKeyframe(processIndex3);
+							VideoMotionKeyframe keyframe5 = new VideoMotionKeyframe(processEnd);
 							videoEvent.VideoMotion.Keyframes.Add(keyframe5);
 							keyframe5.Type = VideoKeyframeType.Hold;								
 							
